@@ -1,0 +1,7 @@
+using bhss.FSM;
+
+namespace bhss.Enemy;
+
+public partial class EnemyStateMachine : AbstractStateMachine<AbstractEnemyBase>
+{
+}

@@ -1,0 +1,7 @@
+using Godot;
+
+namespace bhss.Enemy.TestEnemy;
+
+public partial class TestEnemy : AbstractEnemyBase
+{
+}
