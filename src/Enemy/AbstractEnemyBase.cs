@@ -134,12 +134,12 @@ public abstract partial class AbstractEnemyBase : Area3D
 		GlobalPosition = PathManager.GetPoint(pathType, PathPos / PathSpeed, PathFlag);
 	}
 
-	public Tween TweenPlay(NodePath property, Variant finalVal, float duration, Tween.TransitionType transitionType,
-		Tween.EaseType easeType)
+	public Tween TweenPlay(NodePath property, Variant finalVal, float delay, Tween.TransitionType trans = Tween.TransitionType.Linear,
+		Tween.EaseType ease = Tween.EaseType.InOut)
 	{
 		Tween tween = GetTree().CreateTween();
-		tween.SetTrans(transitionType).SetEase(easeType);
-		tween.TweenProperty(this, property, finalVal, duration);
+		tween.SetTrans(trans).SetEase(ease);
+		tween.TweenProperty(this, property, finalVal, delay);
 		tween.Play();
 
 		return tween;

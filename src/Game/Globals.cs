@@ -17,4 +17,12 @@ public partial class Globals : Node
     // 弾消滅
     public int BulletVanishCount;
 
+    // Collision layer numbers, 1 to 32, as GetCollisionLayerValue takes them.
+    public enum Layer
+    {
+        SHIELD_BARRIER = 1,
+        PLAYER = 2,
+        OBSTACLE = 3
+    }
+
 }
