@@ -1,0 +1,5 @@
+using Godot;
+
+var tree = new SceneTree();
+tree.RunFrame();
+GD.Print("frame run");
