@@ -227,8 +227,7 @@ public partial class AudioManager : Node
                 player.VolumeDb = -80;
             }
 
-            // Fade-in also uses the fade-out duration, so _mFadeInDuration has no effect here.
-            tween.TweenProperty(player, "volume_db", volumeDb, _mFadeOutDuration);
+            tween.TweenProperty(player, "volume_db", volumeDb, _mFadeInDuration);
         
             player.Play();
         }

@@ -238,9 +238,16 @@ namespace bhss.Enemy.Weapon
                     _globals.ShipPlane.AddChild(bullet);
 
                     // The position is set after AddChild because GlobalPosition needs the node to
-                    // be in the tree. _basePosition is in ShipPlane-local space, which matches
-                    // GlobalPosition only if ShipPlane has no transform.
-                    bullet.GlobalPosition = ParentPosition ? GlobalPosition : _basePosition;
+                    // be in the tree. _basePosition is in ShipPlane-local space, the bullet's
+                    // parent space, so it is set as Position.
+                    if (ParentPosition)
+                    {
+                        bullet.GlobalPosition = GlobalPosition;
+                    }
+                    else
+                    {
+                        bullet.Position = _basePosition;
+                    }
                 }
 
                 

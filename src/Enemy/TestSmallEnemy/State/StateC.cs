@@ -29,8 +29,8 @@ public partial class StateC : FSM.AbstractState<AbstractEnemyBase>
 		}
 		else
 		{
-			// RotateY takes radians, so 180 here is 180 radians, not a half turn.
-			Owner.RotateY(180);
+			// A half turn; RotateY takes radians.
+			Owner.RotateY(Mathf.Pi);
 
 			// Mirrors X and pulls Z to -1 before the tweens below bring it back to 0.
 			Owner.Position = new Vector3(Owner.Position.X * -1f, Owner.Position.Y, -1f);

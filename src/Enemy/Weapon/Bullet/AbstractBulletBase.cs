@@ -73,9 +73,7 @@ public abstract partial class AbstractBulletBase : Area3D {
     if (EfxOnHitObstacle) {
       var n = VanishEfxObstacle.Instantiate<Node3D>();
       Globals.ShipPlane.AddChild(n);
-      // The effect's global position is set from ShipPlane's local coordinates, unlike the
-      // player-hit effect.
-      n.GlobalPosition = Globals.ShipPlane.ToLocal(GlobalPosition);
+      n.GlobalPosition = GlobalPosition;
     }
     QueueFree();
   }

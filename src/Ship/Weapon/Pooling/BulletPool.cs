@@ -43,6 +43,7 @@ public partial class BulletPool : Node
 		_globals.ShipPlane.AddChild(_bulletPoolNode);
 
 		for (var i = 0; i < MAX_POOL_SIZE; i++) {
+			CreateBullet();
 		}
 	}
 	
@@ -60,7 +61,8 @@ public partial class BulletPool : Node
 	
 	public Bullet.Bullet GetPooledBullet(Vector3 position)
 	{
-		var bullet = CreateBullet();
+		// Re-arms a free bullet; a new one is made only when all are in flight.
+		var bullet = _bulletPool.FirstOrDefault(b => !b.Active) ?? CreateBullet();
 		bullet.Init(position);
 		return bullet;
 	}
