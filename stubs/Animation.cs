@@ -19,8 +19,7 @@ public partial class Tween : RefCounted
     {
         In,
         Out,
-        InOut,
-        OutIn
+        InOut
     }
 
     public enum TweenPauseMode
@@ -88,8 +87,7 @@ public partial class Tween : RefCounted
         {
             EaseType.In => In(x),
             EaseType.Out => 1 - In(1 - x),
-            EaseType.InOut => x < 0.5f ? In(2 * x) / 2 : 1 - In(2 - 2 * x) / 2,
-            _ => x < 0.5f ? (1 - In(1 - 2 * x)) / 2 : 0.5f + In(2 * x - 1) / 2
+            _ => x < 0.5f ? In(2 * x) / 2 : 1 - In(2 - 2 * x) / 2
         };
     }
 
@@ -177,15 +175,11 @@ public partial class Timer : Node
     public bool OneShot { get; set; }
     public double TimeLeft { get; private set; }
 
-    public bool IsStopped() => TimeLeft <= 0;
-
     public void Start(double timeSec = -1)
     {
         if (timeSec > 0) WaitTime = timeSec;
         TimeLeft = WaitTime;
     }
-
-    public void Stop() => TimeLeft = 0;
 
     internal override void InternalProcess(double delta)
     {
@@ -202,20 +196,12 @@ public partial class Animation : Resource
 {
     public enum TrackType
     {
-        Value,
         Method = 5
-    }
-
-    public enum LoopModeEnum
-    {
-        None,
-        Linear
     }
 
     private int _trackCount;
 
     public float Length { get; set; } = 1f;
-    public LoopModeEnum LoopMode { get; set; }
     internal List<(double Time, string Method, Variant[] Args)> Keys { get; } = new();
 
     public int AddTrack(TrackType type, int atPosition = -1) => _trackCount++;
@@ -297,17 +283,8 @@ public partial class AnimationPlayer : AnimationMixer
         double from = _position, to = _position + delta * _speed;
         bool ended = to >= _animation.Length;
         var keys = _animation.Keys.Where(k => k.Time >= from && (k.Time < to || ended && k.Time <= _animation.Length)).ToList();
-        _position = to;
-        if (ended && _animation.LoopMode == Animation.LoopModeEnum.Linear)
-        {
-            _position = to - _animation.Length;
-            keys.AddRange(_animation.Keys.Where(k => k.Time < _position));
-        }
-        else if (ended)
-        {
-            _position = _animation.Length;
-            _playing = false;
-        }
+        _position = ended ? _animation.Length : to;
+        _playing = !ended;
         var target = GetParent();
         foreach (var key in keys) new Callable(target, key.Method).Call(key.Args);
     }

@@ -39,15 +39,11 @@ public static class AudioServer
 
     public static void SetBusName(int busIdx, string name) => _buses[busIdx] = (name, _buses[busIdx].Effects);
 
-    public static string GetBusName(int busIdx) => _buses[busIdx].Name;
-
     public static int GetBusIndex(StringName busName) => _buses.FindIndex(b => b.Name == busName);
 
     public static void AddBusEffect(int busIdx, AudioEffect effect, int atPosition = -1) => _buses[busIdx].Effects.Add(effect);
 
     public static AudioEffect GetBusEffect(int busIdx, int effectIdx) => _buses[busIdx].Effects[effectIdx];
-
-    public static int GetBusEffectCount(int busIdx) => _buses[busIdx].Effects.Count;
 }
 
 public partial class AudioStream : Resource

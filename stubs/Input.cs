@@ -6,29 +6,22 @@ namespace Godot;
 
 public enum Key
 {
-    None,
     Left,
     Up,
     Right,
     Down,
-    F,
-    Space
+    F
 }
 
 public enum JoyAxis
 {
     LeftX,
-    LeftY,
-    RightX,
-    RightY
+    LeftY
 }
 
 public enum JoyButton
 {
-    A,
-    B,
-    X,
-    Y
+    A
 }
 
 public partial class InputEvent : Resource
@@ -103,8 +96,6 @@ public static class InputMap
     public static void AddAction(StringName action, float deadzone = 0.5f) => _actions[action] = (deadzone, new List<InputEvent>());
 
     public static void ActionAddEvent(StringName action, InputEvent @event) => _actions[action].Events.Add(@event);
-
-    public static bool HasAction(StringName action) => _actions.ContainsKey(action);
 
     public static float ActionGetDeadzone(StringName action) => _actions[action].Deadzone;
 

@@ -91,13 +91,8 @@ public interface IAwaiter<out TResult> : INotifyCompletion
     TResult GetResult();
 }
 
-public interface IAwaitable<out TResult>
-{
-    IAwaiter<TResult> GetAwaiter();
-}
-
 /// <summary>Completes, and runs what awaits it, when the source emits the signal.</summary>
-public class SignalAwaiter : IAwaiter<Variant[]>, IAwaitable<Variant[]>
+public class SignalAwaiter : IAwaiter<Variant[]>
 {
     private Variant[] _result;
     private Action _continuation;
@@ -126,13 +121,7 @@ public class Resource : RefCounted
 {
     internal static readonly Dictionary<string, Resource> Cache = new();
 
-    public string ResourcePath { get; private set; } = "";
-
-    public void TakeOverPath(string path)
-    {
-        ResourcePath = path;
-        Cache[path] = this;
-    }
+    public void TakeOverPath(string path) => Cache[path] = this;
 }
 
 public static class ResourceLoader

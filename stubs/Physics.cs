@@ -12,12 +12,6 @@ public partial class CollisionObject3D : Node3D
 
     public bool GetCollisionLayerValue(int layerNumber) => (CollisionLayer & (1u << (layerNumber - 1))) != 0;
 
-    public void SetCollisionLayerValue(int layerNumber, bool value) => CollisionLayer = SetBit(CollisionLayer, layerNumber, value);
-
-    public void SetCollisionMaskValue(int layerNumber, bool value) => CollisionMask = SetBit(CollisionMask, layerNumber, value);
-
-    private static uint SetBit(uint bits, int number, bool value) => value ? bits | 1u << (number - 1) : bits & ~(1u << (number - 1));
-
     // Whether this object reports overlaps with the other.
     internal virtual bool Detects(CollisionObject3D other) => false;
 

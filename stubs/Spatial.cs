@@ -153,11 +153,11 @@ public partial class Sprite3D : Node3D
 
 public partial class AnimatedSprite3D : Node3D
 {
+    private bool _playing;
+
     public StringName Animation { get; set; } = "default";
 
     public bool IsPlaying() => _playing;
-
-    private bool _playing;
 
     public void Play(StringName name = null, float customSpeed = 1f, bool fromEnd = false)
     {

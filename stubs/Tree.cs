@@ -89,7 +89,6 @@ public partial class Node : GodotObject
     public SceneTree GetTree() => _tree;
     public Viewport GetViewport() => _tree?.Root;
     public bool IsInsideTree() => _tree != null;
-    public bool IsQueuedForDeletion() => _queuedForDeletion;
     public void AddToGroup(StringName group, bool persistent = false) => _groups.Add(group);
     public bool IsInGroup(StringName group) => _groups.Contains(group);
     public Tween CreateTween() => (_tree ?? SceneTree.Current).CreateTween(this);
@@ -183,6 +182,8 @@ public partial class SceneTree : MainLoop
     public SceneTree()
     {
         Current = this;
+        // The engine's main thread has its own context, so nothing outside waits for async void methods.
+        System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Threading.SynchronizationContext());
         Engine.TimeScale = 1.0;
         Input.Reset();
         AudioServer.Reset();

@@ -16,7 +16,8 @@ public struct Vector2
     public float Length() => MathF.Sqrt(X * X + Y * Y);
     public static Vector2 operator *(Vector2 v, float s) => new(v.X * s, v.Y * s);
     public static Vector2 operator /(Vector2 v, float s) => new(v.X / s, v.Y / s);
-    public override string ToString() => $"({X}, {Y})";
+    public override bool Equals(object obj) => obj is Vector2 v && X == v.X && Y == v.Y;
+    public override int GetHashCode() => HashCode.Combine(X, Y);
 }
 
 public struct Vector3 : IEquatable<Vector3>
@@ -47,7 +48,6 @@ public struct Vector3 : IEquatable<Vector3>
     public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
     public static Vector3 operator -(Vector3 a) => new(-a.X, -a.Y, -a.Z);
     public static Vector3 operator *(Vector3 a, float s) => new(a.X * s, a.Y * s, a.Z * s);
-    public static Vector3 operator *(float s, Vector3 a) => a * s;
     public static Vector3 operator /(Vector3 a, float s) => new(a.X / s, a.Y / s, a.Z / s);
     public static bool operator ==(Vector3 a, Vector3 b) => a.Equals(b);
     public static bool operator !=(Vector3 a, Vector3 b) => !a.Equals(b);
@@ -86,10 +86,7 @@ public struct Basis
 
     public Vector3 GetEuler()
     {
-        float m12 = Z.Y;
-        if (m12 >= 1 - 1e-6f) return new Vector3(-MathF.PI / 2, MathF.Atan2(-Y.X, X.X), 0);
-        if (m12 <= -1 + 1e-6f) return new Vector3(MathF.PI / 2, MathF.Atan2(Y.X, X.X), 0);
-        return new Vector3(MathF.Asin(-m12), MathF.Atan2(Z.X, Z.Z), MathF.Atan2(X.Y, Y.Y));
+        return new Vector3(MathF.Asin(Math.Clamp(-Z.Y, -1, 1)), MathF.Atan2(Z.X, Z.Z), MathF.Atan2(X.Y, Y.Y));
     }
 
     public Basis Inverse()
@@ -127,8 +124,6 @@ public struct Color
     public float R, G, B, A;
 
     public Color(float r, float g, float b, float a = 1f) { R = r; G = g; B = b; A = a; }
-
-    public override string ToString() => $"({R}, {G}, {B}, {A})";
 }
 
 public static class Colors
@@ -142,12 +137,10 @@ public static class Mathf
 
     public static int Clamp(int value, int min, int max) => Math.Min(Math.Max(value, min), max);
     public static float Clamp(float value, float min, float max) => MathF.Min(MathF.Max(value, min), max);
-    public static double Clamp(double value, double min, double max) => Math.Min(Math.Max(value, min), max);
     public static float Cos(float s) => MathF.Cos(s);
     public static float Sin(float s) => MathF.Sin(s);
     public static float DegToRad(float deg) => deg * Pi / 180f;
     public static float RadToDeg(float rad) => rad * 180f / Pi;
-    public static int FloorToInt(float s) => (int)MathF.Floor(s);
     public static int FloorToInt(double s) => (int)Math.Floor(s);
     public static float Lerp(float from, float to, float weight) => from + (to - from) * weight;
     public static float InverseLerp(float from, float to, float weight) => (weight - from) / (to - from);
@@ -155,7 +148,6 @@ public static class Mathf
     public static double MoveToward(double from, double to, double delta) =>
         Math.Abs(to - from) <= delta ? to : from + Math.Sign(to - from) * delta;
     public static int Sign(float s) => Math.Sign(s);
-    public static int Sign(int s) => Math.Sign(s);
 
     public static float Wrap(float value, float min, float max)
     {
@@ -202,10 +194,8 @@ public readonly struct Variant
 
     public T As<T>() => Obj is T t ? t : (T)Convert.ChangeType(Obj, typeof(T));
 
-    public static implicit operator Variant(bool from) => new(from);
     public static implicit operator Variant(int from) => new(from);
     public static implicit operator Variant(float from) => new(from);
-    public static implicit operator Variant(double from) => new(from);
     public static implicit operator Variant(string from) => new(from);
     public static implicit operator Variant(StringName from) => new(from);
     public static implicit operator Variant(NodePath from) => new(from);
@@ -286,26 +276,23 @@ public enum Error
     Failed
 }
 
-[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
 public sealed class ExportAttribute : Attribute
 {
     public ExportAttribute(PropertyHint hint = PropertyHint.None, string hintString = "") { }
 }
 
-[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
 public sealed class ExportCategoryAttribute : Attribute
 {
     public ExportCategoryAttribute(string name) { }
 }
 
-[AttributeUsage(AttributeTargets.Delegate)]
 public sealed class SignalAttribute : Attribute { }
 
-[AttributeUsage(AttributeTargets.Class)]
 public sealed class GlobalClassAttribute : Attribute { }
 
-[AttributeUsage(AttributeTargets.Class)]
 public sealed class IconAttribute : Attribute
 {
-    public IconAttribute(string path) { }
+    public IconAttribute(string path) { Path = path; }
+
+    public string Path { get; }
 }
