@@ -12,7 +12,7 @@ using bhss.Ship.Weapon.Bullet;
 using Godot;
 
 // The start: does the engine's part, then plays about 20 s of the stage at 60 frames a second.
-var tree = Game.Boot();
+var tree = Startup.Boot();
 tree.Root.AddChild(Scenes.Stage((1, "spawn_b"), (4, "spawn_a"), (6, "spawn_c")));
 
 var globals = tree.Root.GetNode<Globals>("autoload_globals");
@@ -57,7 +57,7 @@ while (time < 20)
 namespace bhss.Example
 {
     /// <summary>What the engine does when the game starts, before the main scene.</summary>
-    public static class Game
+    public static class Startup
     {
         // A fresh engine with the project's resources under their res:// paths, its fire_f action and its
         // five autoloads.
