@@ -39,7 +39,6 @@ public class GodotObject
     public Error EmitSignal(StringName signal, params Variant[] args)
     {
         if (!_signals.TryGetValue(signal, out var list)) return Error.Ok;
-        list.RemoveAll(c => c.Callable.Target is { _freed: true });
         foreach (var connection in list.ToArray())
         {
             if (connection.OneShot) list.Remove(connection);
