@@ -51,15 +51,18 @@ public partial class Node3D : Node
 
     public Transform3D GlobalTransform
     {
-        get => !_topLevel && GetParent() is Node3D parent ? parent.GlobalTransform * _transform : _transform;
-        set => Transform = !_topLevel && GetParent() is Node3D parent ? parent.GlobalTransform.AffineInverse() * value : value;
+        get => ParentTransform * _transform;
+        set => Transform = ParentTransform.AffineInverse() * value;
     }
 
     public Vector3 GlobalPosition
     {
         get => GlobalTransform.Origin;
-        set => Position = !_topLevel && GetParent() is Node3D parent ? parent.GlobalTransform.AffineInverse() * value : value;
+        set => Position = ParentTransform.AffineInverse() * value;
     }
+
+    // The space this node's Transform is in: its parent's, unless it is top level.
+    private Transform3D ParentTransform => !_topLevel && GetParent() is Node3D parent ? parent.GlobalTransform : Transform3D.Identity;
 
     public void SetAsTopLevel(bool enable)
     {
