@@ -12,7 +12,7 @@ public partial class CollisionObject3D : Node3D
 
     public bool GetCollisionLayerValue(int layerNumber) => (CollisionLayer & (1u << (layerNumber - 1))) != 0;
 
-    // Whether this object reports overlaps with the other.
+    // Whether this object reports overlaps with the other, once the other is on a layer of its mask.
     internal virtual bool Detects(CollisionObject3D other) => false;
 
     internal virtual void OnOverlap(CollisionObject3D other, bool entered) { }
@@ -61,7 +61,7 @@ public partial class Area3D : CollisionObject3D
         remove => Disconnect(SignalName.BodyEntered, Callable.FromDelegate(value));
     }
 
-    internal override bool Detects(CollisionObject3D other) => other is Area3D or PhysicsBody3D && (CollisionMask & other.CollisionLayer) != 0;
+    internal override bool Detects(CollisionObject3D other) => other is Area3D or PhysicsBody3D;
 
     internal override void OnOverlap(CollisionObject3D other, bool entered) => EmitSignal(other is Area3D
         ? (entered ? SignalName.AreaEntered : SignalName.AreaExited)
@@ -104,7 +104,7 @@ public partial class RigidBody3D : PhysicsBody3D
     public bool Sleeping { get; set; }
     public bool ContactMonitor { get; set; }
 
-    internal override bool Detects(CollisionObject3D other) => ContactMonitor && other is PhysicsBody3D && (CollisionMask & other.CollisionLayer) != 0;
+    internal override bool Detects(CollisionObject3D other) => ContactMonitor && other is PhysicsBody3D;
 
     internal override void OnOverlap(CollisionObject3D other, bool entered) =>
         EmitSignal(entered ? SignalName.BodyEntered : SignalName.BodyExited, other);
@@ -161,7 +161,7 @@ public partial class SceneTree
         var now = new HashSet<(CollisionObject3D, CollisionObject3D)>();
         foreach (var a in objects)
             foreach (var b in objects)
-                if (a != b && a.Detects(b) && spheres[a].Any(s => spheres[b].Any(t => s.Center.DistanceTo(t.Center) <= s.Radius + t.Radius)))
+                if (a != b && (a.CollisionMask & b.CollisionLayer) != 0 && a.Detects(b) && spheres[a].Any(s => spheres[b].Any(t => s.Center.DistanceTo(t.Center) <= s.Radius + t.Radius)))
                     now.Add((a, b));
         var before = _overlaps;
         _overlaps = now;
