@@ -46,7 +46,12 @@ public class EnemySpawnTests
             tree.RunFrame();
             Assert.True(World.Alive(enemy));
         }
-        Assert.Equal(2, World.On<Parts>(globals).Length);
+        // Hp at exactly zero is dead too: a later hit explodes nothing.
+        var zero = World.Enemy(globals, new Vector3(1, 0, 0));
+        zero.DeathAction = AbstractEnemyBase.DeathActionEnum.HIDE;
+        zero.Damage(3);
+        Assert.Equal(0, zero.Damage(1));
+        Assert.Equal(3, World.On<Parts>(globals).Length);
     }
 
     [Fact]

@@ -109,6 +109,11 @@ public class StageShipTests
         Assert.IsType<StateDamage>(State(globals));
         Assert.Equal(0.01, Engine.TimeScale);
         Assert.Equal(2, ship.EfxTmp.GetChildren().Count);
+        // Hit again while destroyed, it stays in the one damage state.
+        var damage = State(globals);
+        ship.Damage();
+        Assert.Same(damage, State(globals));
+        Assert.Equal(2, ship.EfxTmp.GetChildren().Count);
         tree.Run(1.9);
         Assert.Equal(0.01, Engine.TimeScale);
         tree.Run(0.2);

@@ -172,6 +172,19 @@ public class WeaponBulletTests
         Weapon(globals, new Vector3(10, 0, 0)).Fire();
         tree.Run(1.5);
         Assert.Empty(World.On<AbstractBulletBase>(globals));
+
+        // Keep-first aims the first wave at the ship and keeps that heading when the ship moves.
+        var aimed = Weapon(globals, new Vector3(2, 1, 0));
+        aimed.BaseDirectionType = EnemyWeaponBase.BaseDirectionTypeEnum.AIM_SHIP_KEEP_FIRST;
+        aimed.NWay = 1;
+        aimed.Waves = 2;
+        aimed.Fire();
+        tree.Run(1.05);
+        var first = Assert.Single(World.On<AbstractBulletBase>(globals)).Direction;
+        Assert.True(first.DistanceTo(new Vector3(-4, -1, 0).Normalized()) < 0.001f);
+        globals.Ship.Position = new Vector3(-2, 1, 0);
+        tree.Run(1.1);
+        Assert.Equal(2, World.On<AbstractBulletBase>(globals).Count(b => b.Direction.DistanceTo(first) < 0.001f));
     }
 
     [Fact]

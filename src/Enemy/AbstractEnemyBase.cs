@@ -79,10 +79,9 @@ public abstract partial class AbstractEnemyBase : Area3D
 
 	public virtual int Damage(int atk)
 	{
-		// Once Hp is negative, further hits change nothing and return Hp as is, so the death
-		// branch cannot fire twice. At exactly zero a later hit still subtracts and explodes
-		// again.
-		if (Hp < 0) return Hp;
+		// Once Hp is at or below zero, further hits change nothing and return Hp as is, so the
+		// death branch cannot fire twice.
+		if (Hp <= 0) return Hp;
 
 		Hp -= atk;
 		switch (Hp)

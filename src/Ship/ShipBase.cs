@@ -51,7 +51,7 @@ public partial class ShipBase : CharacterBody3D
 	public void Damage()
 	{
 		// fungsi ini harusnya akan di panggil ketika tertabrak obstacle / di tembak musuh / peluru musuh
-		if (IsInvincible)
+		if (IsInvincible || IsDestroyed)
 		{
 			return;
 		}

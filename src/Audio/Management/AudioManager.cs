@@ -136,6 +136,11 @@ public partial class AudioManager : Node
         {
             e.Stop();
         }
+
+        foreach (var e in _audioPlayers3d.Values)
+        {
+            e.Stop();
+        }
     }
 
     public void Play3d(AudioSfxEnum sfxId)

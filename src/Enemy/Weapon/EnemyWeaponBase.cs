@@ -190,12 +190,14 @@ namespace bhss.Enemy.Weapon
                 
                 
 
-                if (UpdateBaseDirection)
+                if (UpdateBaseDirection && BaseDirectionType != BaseDirectionTypeEnum.AIM_SHIP_KEEP_FIRST)
                 {
                     UpdateBaseRotation();
                 }
 
-                if (BaseDirectionType == BaseDirectionTypeEnum.AIM_SHIP_UPDATE_EACH_FIRE)
+                // Keep-first aims at the ship on the first wave of a Fire and keeps that heading.
+                if (BaseDirectionType == BaseDirectionTypeEnum.AIM_SHIP_UPDATE_EACH_FIRE ||
+                    (BaseDirectionType == BaseDirectionTypeEnum.AIM_SHIP_KEEP_FIRST && _currentWave == 0))
                 {
                     var globalShip = _globals.Ship.Position;
                     var globalSelf = _globals.ShipPlane.ToLocal(GlobalPosition);;
