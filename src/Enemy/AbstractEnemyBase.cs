@@ -133,12 +133,12 @@ public abstract partial class AbstractEnemyBase : Area3D
 		GlobalPosition = PathManager.GetPoint(pathType, PathPos / PathSpeed, PathFlag);
 	}
 
-	public Tween TweenPlay(NodePath property, Variant finalVal, float delay, Tween.TransitionType trans = Tween.TransitionType.Linear,
+	public Tween TweenPlay(NodePath property, Variant finalVal, float duration, Tween.TransitionType trans = Tween.TransitionType.Linear,
 		Tween.EaseType ease = Tween.EaseType.InOut)
 	{
 		Tween tween = GetTree().CreateTween();
 		tween.SetTrans(trans).SetEase(ease);
-		tween.TweenProperty(this, property, finalVal, delay);
+		tween.TweenProperty(this, property, finalVal, duration);
 		tween.Play();
 
 		return tween;

@@ -14,7 +14,7 @@ public partial class StateC : FSM.AbstractState<AbstractEnemyBase>
 			Owner.TweenPlay(
 				property: "position:x",
 				finalVal: 2.5f,
-				delay: 2,
+				duration: 2,
 				trans: Tween.TransitionType.Back,
 				ease: Tween.EaseType.Out
 			);
@@ -22,7 +22,7 @@ public partial class StateC : FSM.AbstractState<AbstractEnemyBase>
 			Owner.TweenPlay(
 				property: "position:y",
 				finalVal: 0.5f * Owner.DeployPosition.Y,
-				delay: 2,
+				duration: 2,
 				trans: Tween.TransitionType.Back,
 				ease: Tween.EaseType.Out
 			);
@@ -37,7 +37,7 @@ public partial class StateC : FSM.AbstractState<AbstractEnemyBase>
 			Owner.TweenPlay(
 				property: "position:x",
 				finalVal: -2.5f,
-				delay: 2,
+				duration: 2,
 				trans: Tween.TransitionType.Linear,
 				ease: Tween.EaseType.Out
 			);
@@ -45,7 +45,7 @@ public partial class StateC : FSM.AbstractState<AbstractEnemyBase>
 			Owner.TweenPlay(
 				property: "position:y",
 				finalVal: 0.5f * Owner.DeployPosition.Y,
-				delay: 2,
+				duration: 2,
 				trans: Tween.TransitionType.Linear,
 				ease: Tween.EaseType.Out
 			);
@@ -53,7 +53,7 @@ public partial class StateC : FSM.AbstractState<AbstractEnemyBase>
 			Owner.TweenPlay(
 				property: "position:z",
 				finalVal: 0f,
-				delay: 2,
+				duration: 2,
 				trans: Tween.TransitionType.Linear,
 				ease: Tween.EaseType.Out
 			);
@@ -109,7 +109,7 @@ public partial class StateC : FSM.AbstractState<AbstractEnemyBase>
 						Owner.TweenPlay(
 							property: "position:x",
 							finalVal: -1.7f,
-							delay: 2,
+							duration: 2,
 							trans: Tween.TransitionType.Linear,
 							ease: Tween.EaseType.In
 						);
@@ -117,7 +117,7 @@ public partial class StateC : FSM.AbstractState<AbstractEnemyBase>
 						Owner.TweenPlay(
 							property: "position:y",
 							finalVal: Owner.DeployPosition.Y * -3.5f,
-							delay: 5,
+							duration: 5,
 							trans: Tween.TransitionType.Linear,
 							ease: Tween.EaseType.In
 						);
