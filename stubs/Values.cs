@@ -29,6 +29,7 @@ public struct Vector3 : IEquatable<Vector3>
     public static Vector3 Zero => new(0, 0, 0);
     public static Vector3 Up => new(0, 1, 0);
     public static Vector3 Back => new(0, 0, 1);
+    public static Vector3 Left => new(-1, 0, 0);
 
     public float Length() => MathF.Sqrt(Dot(this));
     public Vector3 Normalized() => Length() == 0 ? Zero : this / Length();

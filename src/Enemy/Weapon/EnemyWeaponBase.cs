@@ -199,15 +199,15 @@ namespace bhss.Enemy.Weapon
                 if (BaseDirectionType == BaseDirectionTypeEnum.AIM_SHIP_UPDATE_EACH_FIRE ||
                     (BaseDirectionType == BaseDirectionTypeEnum.AIM_SHIP_KEEP_FIRST && _currentWave == 0))
                 {
-                    var globalShip = _globals.Ship.Position;
-                    var globalSelf = _globals.ShipPlane.ToLocal(GlobalPosition);;
+                    var shipPosition = _globals.Ship.Position;
+                    var selfPosition = _globals.ShipPlane.ToLocal(GlobalPosition);
                     if (!ParentPosition)
                     {
                         // When not following the parent, the aim origin is the position captured
                         // at Fire().
-                        globalSelf = _basePosition;
+                        selfPosition = _basePosition;
                     }
-                    _baseDirection = globalSelf.DirectionTo(globalShip);
+                    _baseDirection = selfPosition.DirectionTo(shipPosition);
                 }
 
                 float baseWaveRot = Mathf.DegToRad(-BaseDirRotationWave);
@@ -225,7 +225,7 @@ namespace bhss.Enemy.Weapon
                         NWayRotation + NWayRotationIncWave * _currentWave);
                     // The whole wave is turned by -BaseDirRotationWave degrees times the wave
                     // index, so successive waves sweep around the Z axis.
-                    dir = dir.Rotated(new Vector3(0.0f, 0.0f, 1.0f), baseWaveRot * _currentWave);
+                    dir = dir.Rotated(Vector3.Back, baseWaveRot * _currentWave);
                     
                     if (DirectionRandom > 0)
                     {
@@ -233,7 +233,7 @@ namespace bhss.Enemy.Weapon
                         // degrees. A value of 20 gives ±10°.
                         var ran = (float) GD.RandRange(0, DirectionRandom) - DirectionRandom / 2;
                         ran = Mathf.DegToRad(ran);
-                        dir = dir.Rotated(new Vector3(0.0f, 0.0f , 1.0f), ran);
+                        dir = dir.Rotated(Vector3.Back, ran);
                     }
                     
                     bullet.Direction = dir;
@@ -283,7 +283,7 @@ namespace bhss.Enemy.Weapon
         {
             // The default heading is -X, turned by this node's own Z rotation only. Parent
             // rotation is not included.
-            _baseDirection = new Vector3(-1.0f, 0, 0).Rotated(new Vector3(0, 0, 1), Rotation.Z);
+            _baseDirection = Vector3.Left.Rotated(Vector3.Back, Rotation.Z);
         }
         
         private void OnStageAreaEntered(Area3D area)
