@@ -76,13 +76,13 @@ public partial class ShipBase : CharacterBody3D
 			return;
 		}
 
-		Vector3 vector3 = Position;
+		Vector3 position = Position;
 		// These limits are not symmetric. The screen zones in GetPositionHorizontal and
 		// GetPositionVertical split these same ranges. Zeroing Z keeps the ship on its plane.
-		vector3.X = Mathf.Clamp(Position.X, -3f, 2.75f);
-		vector3.Y = Mathf.Clamp(Position.Y, -1.5f, 1.55f);
-		vector3.Z = 0;
-		Position = vector3;
+		position.X = Mathf.Clamp(Position.X, -3f, 2.75f);
+		position.Y = Mathf.Clamp(Position.Y, -1.5f, 1.55f);
+		position.Z = 0;
+		Position = position;
 	}
 
 
@@ -104,7 +104,7 @@ public partial class ShipBase : CharacterBody3D
 					// path.
 					Joystick = new Vector2(Input.GetJoyAxis(PlayerIndex, JoyAxis.LeftX), -Input.GetJoyAxis(PlayerIndex, JoyAxis.LeftY));
 					float length = Joystick.Length();
-					if (length <= this._inputDeadZone)
+					if (length <= _inputDeadZone)
 					{
 						Joystick = Vector2.Zero;
 					}
@@ -139,10 +139,10 @@ public partial class ShipBase : CharacterBody3D
 	{
 		// The target pitch is proportional to vertical speed: a Velocity.Y of 1 with 30 degrees
 		// gives about 0.52 rad.
-		float x = Velocity.Y * Mathf.DegToRad(RotationAngle);
+		float targetPitch = Velocity.Y * Mathf.DegToRad(RotationAngle);
 		// This is frame-rate based smoothing. A delta of 0.016 with speed 5 moves the pitch 8%
 		// toward the target each frame. A weight above 1 overshoots.
-		float angle = Mathf.Lerp(Model.Rotation.X, x, (float)delta * RotationSpeed);
+		float angle = Mathf.Lerp(Model.Rotation.X, targetPitch, (float)delta * RotationSpeed);
 
 		Model.Rotation = new Vector3(angle, Model.Rotation.Y, Model.Rotation.Z);
 	}

@@ -16,7 +16,7 @@ public partial class StatePlay : AbstractState<ShipBase>
     private const float MAX_SPEED = 3.0f;
 
 
-    private float _currentSpeed = 3.0f;
+    private float _currentSpeed = MAX_SPEED;
 
     private Signals _signals;
 
