@@ -56,12 +56,10 @@ public partial class StageBase : Node3D
             point.Basis.Y,
             point.Basis.X
         );
-        var plane = _globals.ShipPlane;
-
         var t = _globals.ShipPlane.Transform;
         t.Basis = basis;
         t.Origin = point.Origin;
-        plane.Transform = t;
+        _globals.ShipPlane.Transform = t;
     }
 
     private Transform3D GetPoint(float offset)
