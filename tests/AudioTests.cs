@@ -72,7 +72,7 @@ public class AudioTests
     {
         var tree = Startup.Boot();
         var audio = Audio(tree);
-        audio.Set("_mFadeInDuration", 0.5f);
+        audio.Set("_fadeInDuration", 0.5f);
         audio.FadeIn(AudioSfxEnum.BGM_MENU);
         tree.Run(0.55);
         Assert.Equal(0f, audio.GetPlayer(AudioSfxEnum.BGM_MENU).VolumeDb);

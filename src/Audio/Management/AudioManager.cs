@@ -11,8 +11,8 @@ public partial class AudioManager : Node
     [Export] 
     private Godot.Collections.Array<AudioData> _audioData;
     
-    private float _mFadeInDuration = 2.0f;
-    private float _mFadeOutDuration = 2.0f;
+    private float _fadeInDuration = 2.0f;
+    private float _fadeOutDuration = 2.0f;
     private Godot.Collections.Dictionary<AudioSfxEnum, AudioStreamPlayer> _audioPlayers = new Godot.Collections.Dictionary<AudioSfxEnum, AudioStreamPlayer>();
     private Godot.Collections.Dictionary<AudioSfxEnum, AudioStreamPlayer3D> _audioPlayers3d = new Godot.Collections.Dictionary<AudioSfxEnum, AudioStreamPlayer3D>();
     
@@ -220,7 +220,7 @@ public partial class AudioManager : Node
         if (fadeOut)
         {
             // Fade out
-            tween.TweenProperty(player, "volume_db", -80, _mFadeOutDuration);
+            tween.TweenProperty(player, "volume_db", -80, _fadeOutDuration);
         }
         else
         {
@@ -232,7 +232,7 @@ public partial class AudioManager : Node
                 player.VolumeDb = -80;
             }
 
-            tween.TweenProperty(player, "volume_db", volumeDb, _mFadeInDuration);
+            tween.TweenProperty(player, "volume_db", volumeDb, _fadeInDuration);
         
             player.Play();
         }

@@ -14,7 +14,7 @@ public partial class TestSmallEnemy : AbstractEnemyBase {
   /// <summary>
   /// Starts at 1, so the first tween targets path index 1.
   /// </summary>
-  private int point_pos = 1;
+  private int _pointIndex = 1;
 
   public override void _Ready() {
     base._Ready();
@@ -39,10 +39,10 @@ public partial class TestSmallEnemy : AbstractEnemyBase {
   }
 
   public void TweenTranslateToNextPoint() {
-    var p = PathManager.GetPointIndex(PathManager.PathTypeEnum.TEST_SMALL_ENEMY, point_pos, PathFlag);
+    var p = PathManager.GetPointIndex(PathManager.PathTypeEnum.TEST_SMALL_ENEMY, _pointIndex, PathFlag);
     TweenPlay("position", p, 2.0f);
 
     // Advanced after the tween starts; the next call moves to the following point.
-    point_pos += 1;
+    _pointIndex += 1;
   }
 }
