@@ -44,17 +44,17 @@ public partial class PathManager : Node
         // becomes 1.
         offset = flags.Contains("l") ? Mathf.Wrap(offset, 0f, 1f) : Mathf.Clamp(offset, 0f, 1f);
 
-        var path = _paths[itemId].Curve;
-        var distance = path.GetBakedLength();
+        var curve = _paths[itemId].Curve;
+        var distance = curve.GetBakedLength();
         // Offset is a fraction of the baked length: with length 20, offset 0.25 samples 5 units
         // along.
-        var point = path.SampleBaked(distance * offset);
+        var point = curve.SampleBaked(distance * offset);
 
         // "r" makes the point relative to the curve's first control point. The mirroring below
         // happens after this shift.
         if (flags.Contains("r"))
         {
-            var front = path.GetPointPosition(0);
+            var front = curve.GetPointPosition(0);
             point -= front;
         }
 
@@ -72,16 +72,16 @@ public partial class PathManager : Node
             flags = new HashSet<string>();
         }
 
-        var path = _paths[itemId].Curve;
+        var curve = _paths[itemId].Curve;
         // Out-of-range indices snap to the ends, so -1 gives 0. A curve with no points makes
         // Math.Clamp throw.
-        index = Math.Clamp(index, 0, path.GetPointCount() - 1);
+        index = Math.Clamp(index, 0, curve.GetPointCount() - 1);
         
-        var point = path.GetPointPosition(index);
+        var point = curve.GetPointPosition(index);
 
         if (flags.Contains("r"))
         {
-            var front = path.GetPointPosition(0);
+            var front = curve.GetPointPosition(0);
             point -= front;
         }
 
