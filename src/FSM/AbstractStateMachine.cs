@@ -32,7 +32,6 @@ public abstract partial class AbstractStateMachine<T>: Node where T : Node
     {
         AddChild(state);
         state.Initialize(_owner, this);
-        StateNode<T> newStateNode = new StateNode<T>(state);
         if (_currentStateNode != null)
         {
             _currentStateNode.State.OnExit();
@@ -40,7 +39,7 @@ public abstract partial class AbstractStateMachine<T>: Node where T : Node
         }
         // The previous state sits on the stack exited but not freed, so Pop can re-enter the same
         // instance later.
-        _currentStateNode = newStateNode;
+        _currentStateNode = new StateNode<T>(state);
         _currentStateNode.State.OnEnter();
         
         EmitSignal(SignalName.Signal_StateChanged, state);
